@@ -1,0 +1,37 @@
+// Stand-in for the Unity engine's UnityEngine types that src/ uses.
+using System;
+
+namespace UnityEngine
+{
+    public struct Vector2Int
+    {
+        public int x;
+        public int y;
+
+        public Vector2Int(int x, int y)
+        {
+            this.x = x;
+            this.y = y;
+        }
+    }
+
+    public static class SystemInfo
+    {
+        public static int processorCount => Environment.ProcessorCount;
+    }
+}
+
+// Pathfinder.cs imports these two namespaces but calls nothing in them.
+namespace UnityEngine.Serialization
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Unity.Profiling
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
