@@ -53,7 +53,12 @@ namespace Unity.Collections
 
         public void CopyFrom(T[] array) => Array.Copy(array, _items, _items.Length);
         public NativeSlice<T> Slice(int start, int length) => new NativeSlice<T>(_items, start, length);
-        public void Dispose() => _items = null;
+        public void Dispose()
+        {
+            if (_items == null)
+                throw new ObjectDisposedException(nameof(NativeArray<T>));
+            _items = null;
+        }
 
         public IEnumerator<T> GetEnumerator() => ((IEnumerable<T>)_items).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
