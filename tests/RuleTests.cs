@@ -120,5 +120,64 @@ namespace Fennelia.Pathfinding.Tests
             Assert.Equal(new int2(2, 0), heap.Dequeue().Point);
             heap.Dispose();
         }
+
+        [Fact]
+        public void PathFromATileToItselfIsEmptyAfterAnEarlierPath()
+        {
+            using var map = TestMap.Open(10, 10);
+            using var pathfinder = map.Pathfinder(Neighbor.Square, useCache: true);
+            var earlier = new PathRequest(new int2(1, 1), new int2(8, 1));
+            var itself = new PathRequest(new int2(2, 2), new int2(2, 2));
+
+            Assert.NotEmpty(pathfinder.PointsInPath(0, earlier));
+            Assert.Empty(pathfinder.PointsInPath(0, itself));
+            Assert.NotEmpty(pathfinder.PointsInPathDebug(0, earlier.From, earlier.To).path);
+            Assert.Empty(pathfinder.PointsInPathDebug(0, itself.From, itself.To).path);
+            Assert.NotEmpty(pathfinder.PointsInPath(0, new[] { earlier, earlier })[1]);
+            Assert.Empty(pathfinder.PointsInPath(0, new[] { earlier, itself })[1]);
+        }
+
+        [Fact]
+        public void ReachOfZeroAmongManyIsEmptyAfterAnEarlierReach()
+        {
+            using var map = TestMap.Open(10, 10);
+            using var pathfinder = map.Pathfinder(Neighbor.Square, useCache: true);
+            var some = new ReachRequest(new int2(5, 5), 2f);
+            var none = new ReachRequest(new int2(5, 5), 0f);
+
+            Assert.NotEmpty(pathfinder.PointsInReach(0, new[] { some, some })[1]);
+            Assert.Empty(pathfinder.PointsInReach(0, new[] { some, none })[1]);
+
+            pathfinder.PointsInReachNative(0, new[] { some, some }).Dispose();
+            using var packed = pathfinder.PointsInReachNative(0, new[] { some, none });
+            Assert.Equal(new[] { new int2(0, 13), new int2(13, 13) }, packed.segments.ToArray());
+        }
+
+        [Fact]
+        public void ManyRequestsInMoreChunksThanCoresEachGetTheirOwnResult()
+        {
+            using var map = new TestMap(Enumerable.Range(0, 10).Select(y => y == 5 ? "#########." : "..........").ToArray());
+            using var pathfinder = map.Pathfinder(Neighbor.Square, useCache: true);
+            // Chunks of 8 requests, one chunk more than there are cores.
+            int count = 8 * UnityEngine.SystemInfo.processorCount + 1;
+            var paths = Enumerable.Range(0, count).Select(i => new PathRequest(new int2(i % 10, 0), new int2(9 - i % 7, 9))).ToArray();
+            var reaches = Enumerable.Range(0, count).Select(i => new ReachRequest(new int2(i % 10, i % 9), 1 + i % 4)).ToArray();
+
+            var pathResults = pathfinder.PointsInPath(0, paths).Select(Tiles).ToArray();
+            var reachResults = pathfinder.PointsInReach(0, reaches).Select(Tiles).ToArray();
+
+            Assert.Equal(paths.Select(r => Tiles(pathfinder.PointsInPath(0, r))), pathResults);
+            Assert.Equal(reaches.Select(r => Tiles(pathfinder.PointsInReach(0, r))), reachResults);
+        }
+
+        [Theory]
+        [InlineData(1f, 5)]
+        [InlineData(1.5f, 9)]
+        [InlineData(2f, 13)]
+        [InlineData(5f, 81)]
+        public void TileCountIsTheLatticePointsWithinTheRadius(float radius, int count)
+        {
+            Assert.Equal(count, TileCountWithinRadiusJob.Run(new[] { new ReachRequest(int2.zero, radius) }));
+        }
     }
 }

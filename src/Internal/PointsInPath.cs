@@ -224,7 +224,9 @@ namespace Fennelia.Pathfinding.Internal
 						int2 segment = cont.Segments[i];
 						var result = cont.Points.Slice(segment.x, segment.y);
 
-						if (_useCache)
+						// A later batch of this call reuses these containers, so their results are copied
+						// out unless this batch is the last.
+						if (_useCache && chunk.Offset + chunk.Count == requests.Length)
 						{
 							results.Add(result);
 						}

@@ -174,7 +174,9 @@ namespace Fennelia.Pathfinding.Internal
 						if (i >= cont.RequestCount) break;
 						var result = cont.Points.Slice(segment.x, segment.y);
 
-						if (_useCache)
+						// A later batch of this call reuses these containers, so their results are copied
+						// out unless this batch is the last.
+						if (_useCache && chunk.Offset + chunk.Count == requests.Length)
 						{
 							results.Add(result);
 						}

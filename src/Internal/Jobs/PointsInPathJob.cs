@@ -34,9 +34,11 @@ namespace Fennelia.Pathfinding.Internal.Jobs
 
         private void FindPath(int requestIndex, int2 start, int2 end)
         {
-            // Start equal to end writes neither Success nor Segments for this request.
+            // Start equal to end writes no Segments for this request, and a failed Success, so
+            // a reused container reads no earlier path.
             if (math.all(start == end))
             {
+                Container.Success[requestIndex] = false;
                 return;
             }
             

@@ -34,9 +34,10 @@ namespace Fennelia.Pathfinding.Internal.Jobs
 
         private void FindReach(int requestIndex, int2 point, float reach)
         {
-            // A reach at or below 0.001 writes no segment for this request.
+            // A reach at or below 0.001 writes an empty segment for this request.
             if (reach <= 0.001f)
             {
+                Container.Segments[requestIndex] = int2.zero;
                 return;
             }
 

@@ -40,9 +40,9 @@ namespace Fennelia.Pathfinding.Internal.Jobs
             }
 
             totalTiles *= 8f;
-            totalTiles += 4f * restPreCalc * restPreCalc;
-            // Four axis arms of length radius plus the centre tile.
-            totalTiles += 4f * radius + 1f;
+            totalTiles += 4f * math.floor(restPreCalc) * math.floor(restPreCalc);
+            // Four axis arms of the whole tiles within radius plus the centre tile.
+            totalTiles += 4f * math.floor(radius) + 1f;
 
             return (int) math.round(totalTiles);
         }
