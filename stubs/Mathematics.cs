@@ -35,7 +35,6 @@ namespace Unity.Mathematics
         public bool Equals(int2 other) => x == other.x && y == other.y;
         public override bool Equals(object obj) => obj is int2 other && Equals(other);
         public override int GetHashCode() => HashCode.Combine(x, y);
-        public override string ToString() => $"int2({x}, {y})";
     }
 
     public static class math
