@@ -16,7 +16,7 @@ namespace Fennelia.Pathfinding.Tests
     public class PathfinderTests
     {
         // (0,0) to (2,0) has one way round the wall at x = 1; the column x = 4 is walled off.
-        private static readonly string[] Walled = { ".#.#.", ".#.#.", "...#." };
+        internal static readonly string[] Walled = { ".#.#.", ".#.#.", "...#." };
 
         private static readonly (int, int, float)[] AroundTheWall =
             { (0, 0, 0f), (0, 1, 1f), (0, 2, 2f), (1, 2, 3f), (2, 2, 4f), (2, 1, 5f), (2, 0, 6f) };
@@ -107,6 +107,7 @@ namespace Fennelia.Pathfinding.Tests
             Assert.Equal(AroundTheWall.Select(t => new int2(t.Item1, t.Item2)).OrderBy(p => p.y).ThenBy(p => p.x),
                 walledIn.traveledNodes.Select(n => n.Point).OrderBy(p => p.y).ThenBy(p => p.x));
         }
+
         [Fact]
         public void PathChecksReadTheLastNodeAndRefuseEmptyPaths()
         {

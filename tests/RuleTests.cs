@@ -67,7 +67,7 @@ namespace Fennelia.Pathfinding.Tests
         [Fact]
         public void CacheOnAndOffGiveTheSameResults()
         {
-            using var map = new TestMap(".#.#.", ".#.#.", "...#.");
+            using var map = new TestMap(PathfinderTests.Walled);
             using var cached = map.Pathfinder(Neighbor.Square, useCache: true);
             using var uncached = map.Pathfinder(Neighbor.Square);
             var paths = new[] { new PathRequest(new int2(0, 0), new int2(2, 0)), new PathRequest(new int2(0, 2), new int2(4, 2)) };
