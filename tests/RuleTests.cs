@@ -158,8 +158,8 @@ namespace Fennelia.Pathfinding.Tests
         {
             using var map = new TestMap(Enumerable.Range(0, 10).Select(y => y == 5 ? "#########." : "..........").ToArray());
             using var pathfinder = map.Pathfinder(Neighbor.Square, useCache: true);
-            // Chunks of 8 requests, one chunk more than there are cores.
-            int count = 8 * UnityEngine.SystemInfo.processorCount + 1;
+            // Reach chunks are capped at 256 requests: one chunk more than there are cores.
+            int count = 256 * UnityEngine.SystemInfo.processorCount + 1;
             var paths = Enumerable.Range(0, count).Select(i => new PathRequest(new int2(i % 10, 0), new int2(9 - i % 7, 9))).ToArray();
             var reaches = Enumerable.Range(0, count).Select(i => new ReachRequest(new int2(i % 10, i % 9), 1 + i % 4)).ToArray();
 

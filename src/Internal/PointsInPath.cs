@@ -79,15 +79,18 @@ namespace Fennelia.Pathfinding.Internal
 			// another call on this instance still has jobs in flight.
 			JobContainer container = _useCache ? _jobContainers[0] : CreateContainer(cache.Dimensions, Allocator.TempJob);
 
+			if (!container.isValid && !_neighbours.IsCreated || _haveBeenDisposed)
+			{
+				if (!_useCache)
+					container.Dispose();
+
+				return new PathNode[0];
+			}
+
 			// Cached buffers still hold the previous search's open and closed sets, so they are
 			// reset before the new request is written.
 			container.Clear();
 			container.Requests[0] = request;
-
-			if (!container.isValid && !_neighbours.IsCreated || _haveBeenDisposed)
-			{
-				return new PathNode[0];
-			}
 
 			PointsInPathJob job = new PointsInPathJob
 			{
@@ -145,9 +148,9 @@ namespace Fennelia.Pathfinding.Internal
 
 		public List<IEnumerable<PathNode>> Multiple(PathRequest[] requests, PathfinderCache cache)
 		{
-			// Example: 100 requests on 8 cores give 100 / 8 = 12, so chunks of 12. Small counts
+			// Example: 100 requests on 8 cores give 100 / 8 = 12.5, so chunks of 13. Small counts
 			// are raised to 8 and large ones capped at MaxChunkSize.
-			int chunkMaxSize = math.min(MaxChunkSize, math.max(8, (int)math.ceil(requests.Length / SystemInfo.processorCount)));
+			int chunkMaxSize = math.min(MaxChunkSize, math.max(8, (int)math.ceil(requests.Length / (float)SystemInfo.processorCount)));
 			List<ArraySegment<PathRequest>> chunks = requests.AsChunks(chunkMaxSize);
 			List<JobContainer> containers = new List<JobContainer>();
 			List<IEnumerable<PathNode>> results = new List<IEnumerable<PathNode>>();
@@ -156,12 +159,15 @@ namespace Fennelia.Pathfinding.Internal
 			{
 				JobContainer container = _useCache ? _jobContainers[containers.Count] : CreateContainer(cache.Dimensions, Allocator.TempJob);
 
-				container.Clear();
-
 				if (!container.isValid || !_neighbours.IsCreated || _haveBeenDisposed)
 				{
+					if (!_useCache)
+						container.Dispose();
+
 					continue;
 				}
+
+				container.Clear();
 
 				container.RequestCount = 0;
 
@@ -289,13 +295,16 @@ namespace Fennelia.Pathfinding.Internal
 		{
 			JobContainer container = _useCache ? _jobContainers[0] : CreateContainer(cache.Dimensions, Allocator.TempJob);
 			
-			container.Clear();
-			container.Requests[0] = request;
-
 			if (!container.isValid || !_neighbours.IsCreated || _haveBeenDisposed)
 			{
+				if (!_useCache)
+					container.Dispose();
+
 				return default;
 			}
+
+			container.Clear();
+			container.Requests[0] = request;
 
 			PointsInPathJob job = new PointsInPathJob
 			{

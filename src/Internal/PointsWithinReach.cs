@@ -114,7 +114,7 @@ namespace Fennelia.Pathfinding.Internal
 		{
 			// Example: 1000 requests on 8 cores give 1000 / 8 = 125, so chunks of 125. Counts
 			// below 8 become 8, and counts above 256 are capped.
-			int chunkMaxSize = math.min(MaxChunkSize, math.max(8, (int)math.ceil(requests.Length / SystemInfo.processorCount)));
+			int chunkMaxSize = math.min(MaxChunkSize, math.max(8, (int)math.ceil(requests.Length / (float)SystemInfo.processorCount)));
 			List<ArraySegment<ReachRequest>> chunks = requests.AsChunks(chunkMaxSize);
 			List<JobContainer> containers = new List<JobContainer>();
 			List<IEnumerable<PathNode>> results = new List<IEnumerable<PathNode>>();
@@ -233,7 +233,7 @@ namespace Fennelia.Pathfinding.Internal
 		/// </summary>
 		public NativePathfinderResult MultipleNative(ReachRequest[] requests, PathfinderCache cache)
 		{
-			int chunkMaxSize = math.min(MaxChunkSize, math.max(8, (int)math.ceil(requests.Length / SystemInfo.processorCount)));
+			int chunkMaxSize = math.min(MaxChunkSize, math.max(8, (int)math.ceil(requests.Length / (float)SystemInfo.processorCount)));
 			List<ArraySegment<ReachRequest>> chunks = requests.AsChunks(chunkMaxSize);
 			List<JobContainer> containers = new List<JobContainer>();
 
