@@ -22,8 +22,7 @@ namespace Fennelia.Pathfinding {
         }
 
         public override bool Equals(object obj) {
-            if (obj is PathNode) {
-                PathNode other = (PathNode)obj;
+            if (obj is PathNode other) {
                 return Equals(other);
             }
 

@@ -40,8 +40,7 @@ namespace Fennelia.Pathfinding.Internal.Jobs
 
                 // Unlike the input segments, the output holds start and end index, not start and
                 // count.
-                var v2 = new int2(initStartIndex, nodeCount[0]);
-                outgoingSegments[segmentCount[0]] = v2;
+                outgoingSegments[segmentCount[0]] = new int2(initStartIndex, nodeCount[0]);
                 segmentCount[0]++;
             }
         }

@@ -48,7 +48,7 @@ namespace Fennelia.Pathfinding.Internal.Jobs
             node = CreateNode(point, origin.Point);
 
             // Already-expanded tiles are rejected before any cost lookup.
-            if (checkClosedSet && Closed.TryGetValue(node.Point, out var closedNode))
+            if (checkClosedSet && Closed.TryGetValue(node.Point, out _))
             {
                 return false;
             }

@@ -15,8 +15,7 @@ namespace Fennelia.Pathfinding.Internal.Jobs
 
         public void Execute(int index)
         {
-            var count = GaussCircleProblem(requests[index].Reach);
-            tileCounts[index] = count;
+            tileCounts[index] = GaussCircleProblem(requests[index].Reach);
         }
 
         /// <summary>
@@ -87,7 +86,7 @@ namespace Fennelia.Pathfinding.Internal.Jobs
                 tileCounts = tileCountsArray, result = sumArray
             };
 
-            var sumJobHandle = (JobHandle) sumJob.Schedule();
+            var sumJobHandle = sumJob.Schedule();
             sumJobHandle.Complete();
 
             var result = sumArray[0];
