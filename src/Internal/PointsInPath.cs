@@ -137,10 +137,10 @@ namespace Fennelia.Pathfinding.Internal
 			// before the buffers are freed.
 			if (!_useCache)
 			{
-				var returnNative = result.ToArray();
+				var copiedPoints = result.ToArray();
 				container.Dispose();
 
-				return returnNative;
+				return copiedPoints;
 			}
 
 			return result;

@@ -101,10 +101,10 @@ namespace Fennelia.Pathfinding.Internal
 			// the next call that uses it. Without caching, it is copied before disposal.
 			if (!_useCache)
 			{
-				var r = result.ToArray();
+				var copiedPoints = result.ToArray();
 				container.Dispose();
 				
-				return r;
+				return copiedPoints;
 			}
 			
 			return result;
@@ -294,15 +294,15 @@ namespace Fennelia.Pathfinding.Internal
 						// Output segments are (start, end) in results.nodes, unlike the
 						// container's (start, length). For example, 5 nodes appended at 40 give
 						// (40, 45).
-						int prev = results.nodes.Length;
+						int start = results.nodes.Length;
 						
 						for (int j = segment.x; j < segment.x + segment.y; j++)
 						{
 							results.nodes.Add(cont.Points[j]);
 						}
 
-						int next = results.nodes.Length;
-						results.segments.Add(new int2(prev, next));
+						int end = results.nodes.Length;
+						results.segments.Add(new int2(start, end));
 						
 						i++;
 					}

@@ -30,9 +30,9 @@ namespace Fennelia.Pathfinding.Internal.Jobs
         {
             for (int i = 0; i < requestCount; i++)
             {
-                var val = incomingSegments[i];
+                var segment = incomingSegments[i];
                 var initStartIndex = nodeCount[0];
-                for (int j = val.x; j < val.x + val.y; j++)
+                for (int j = segment.x; j < segment.x + segment.y; j++)
                 {
                     outgoingNodes[nodeCount[0]] = incomingNodes[j];
                     nodeCount[0]++;

@@ -120,15 +120,15 @@ namespace Fennelia.Pathfinding.Internal.Jobs
                 return (deltaY + deltaX - minDelta) * SquareHeuristicDistanceMultiplier;
             }
 
-            var deltaX1 = end.x - point.x;
-            var deltaY1 = end.y - point.y;
+            var signedDeltaX = end.x - point.x;
+            var signedDeltaY = end.y - point.y;
             
-            var absDeltaX = math.abs(deltaX1);
-            var absDeltaY = math.abs(deltaY1);
+            var absDeltaX = math.abs(signedDeltaX);
+            var absDeltaY = math.abs(signedDeltaY);
             
             // Converts offset rows to hex distance; each two rows of vertical travel cover one
             // column for free, rounded by row parity.
-            if (deltaX1 < 0 ^ (point.y & 1) == 1)
+            if (signedDeltaX < 0 ^ (point.y & 1) == 1)
                 absDeltaX = math.max(0, absDeltaX - (absDeltaY + 1) / 2);
             else
                 absDeltaX = math.max(0, absDeltaX - absDeltaY / 2);

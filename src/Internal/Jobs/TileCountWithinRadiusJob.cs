@@ -27,9 +27,9 @@ namespace Fennelia.Pathfinding.Internal.Jobs
             var totalTiles = 0f;
             var horizontalLength = 0d;
             // Half-side of the largest square inside the circle; for radius 2 this is about 1.41.
-            var restPreCalc = math.sqrt(radius * radius / 2f);
+            var squareHalfSide = math.sqrt(radius * radius / 2f);
 
-            var y = (int) restPreCalc;
+            var y = (int) squareHalfSide;
             // Row lengths are summed one step late, so each added value belongs to the previous y.
             while (y <= radius)
             {
@@ -39,7 +39,7 @@ namespace Fennelia.Pathfinding.Internal.Jobs
             }
 
             totalTiles *= 8f;
-            totalTiles += 4f * math.floor(restPreCalc) * math.floor(restPreCalc);
+            totalTiles += 4f * math.floor(squareHalfSide) * math.floor(squareHalfSide);
             // Four axis arms of the whole tiles within radius plus the centre tile.
             totalTiles += 4f * math.floor(radius) + 1f;
 
