@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Unity.Mathematics;
-using Unity.Profiling;
 using UnityEngine;
-using UnityEngine.Serialization;
 using Fennelia.Pathfinding.Internal;
 
 namespace Fennelia.Pathfinding

@@ -20,18 +20,3 @@ namespace UnityEngine
         public static int processorCount => Environment.ProcessorCount;
     }
 }
-
-// Pathfinder.cs imports these two namespaces but calls nothing in them.
-namespace UnityEngine.Serialization
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
-namespace Unity.Profiling
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
